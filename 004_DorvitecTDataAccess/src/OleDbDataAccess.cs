@@ -1,7 +1,6 @@
 using System;
 
-using Dorvitec.TCommons.FileOperator;
-using Dorvitec.TIDataAccess.DataAccessStruct;
+using static Dorvitec.TIDataAccess.DataAccessStruct;
 using System.Data.OleDb;
 using System.Data;
 

@@ -2,8 +2,7 @@ using System;
 
 using System.Data;
 using System.Data.OracleClient;
-using Dorvitec.TIDataAccess.DataAccessStruct;
-using Dorvitec.TCommons.FileOperator;//< 文件操作库
+using static Dorvitec.TIDataAccess.DataAccessStruct;
 
 namespace Dorvitec.TDataAccess
 {

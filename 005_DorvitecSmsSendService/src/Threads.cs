@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using Dorvitec.TCommons;
 using Dorvitec.TIDataAccess;
-using Dorvitec.TIDataAccess.DataAccessStruct;
+using static Dorvitec.TIDataAccess.DataAccessStruct;
 using Dorvitec.Sms.Settings;
 using System.Data;
 

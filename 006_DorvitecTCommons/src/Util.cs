@@ -21,7 +21,7 @@ namespace Dorvitec.TCommons
 
         public static string GetDirectoryName()
         {
-            return Path.GetDirectoryName(Application.ExecutablePath);
+            return Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
         }
         public static string GetProfileString(string section, string key, int size)
         {
@@ -54,7 +54,7 @@ namespace Dorvitec.TCommons
             {
                 return null;
             }
-            string strPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
+            string strPath = Util.GetDirectoryName();
             Assembly assembly = System.Reflection.Assembly.LoadFile(strPath + "\\" + row["file"].ToString());
             Type type = assembly.GetType(row["type"].ToString());
             Control control = (Control)Activator.CreateInstance(type);
@@ -68,7 +68,7 @@ namespace Dorvitec.TCommons
                 datasource.Clear();
             }
             datasource = null;
-            string filePath = System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\module.xml";
+            string filePath = Util.GetDirectoryName() + "\\module.xml";
 
             if (!System.IO.File.Exists(filePath))
             {
@@ -112,7 +112,7 @@ namespace Dorvitec.TCommons
         {
             if (!isLoaded)
             {
-                string strPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
+                string strPath = Util.GetDirectoryName();
                 Assembly assembly = System.Reflection.Assembly.LoadFile(strPath + "\\Dorvitec.TDataAccess.Dll");
                 typeDataAccess = assembly.GetType("Dorvitec.TDataAccess.DataAccess");
                 isLoaded = true;
