@@ -819,6 +819,8 @@ namespace Dorvitec.TComponents
 			{
 				DataTable tb = (DataTable)dataGridView1.DataSource;
 				if (tb == null || !tb.Columns.Contains("_checked")) return null;
+				// A tick in the current row stays in that row's edit until the edit ends.
+				dataGridView1.BindingContext[tb].EndCurrentEdit();
 				// This returns null when no results are loaded and an empty array when none are
 				// ticked. "_checked=1" matches the BIT column set to true.
 				return tb.Select("_checked=1");

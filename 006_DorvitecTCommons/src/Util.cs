@@ -21,7 +21,7 @@ namespace Dorvitec.TCommons
 
         public static string GetDirectoryName()
         {
-            return Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
         }
         public static string GetProfileString(string section, string key, int size)
         {

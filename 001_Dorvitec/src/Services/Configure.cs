@@ -28,9 +28,9 @@ namespace Dorvitec.Services
         /// <returns>程序的启动目录</returns>
         public static string GetBaseDirectory()
         {
-            // For a service this is the executable's folder, not the working directory, which may
-            // differ.
-            return AppDomain.CurrentDomain.BaseDirectory;
+            // The executable's folder, not the working directory, which may differ; nor the
+            // AppDomain's base, which under installutil is installutil's own folder.
+            return System.IO.Path.GetDirectoryName(typeof(Configure).Assembly.Location);
         }
     }
 }

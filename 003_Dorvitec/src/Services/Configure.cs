@@ -17,8 +17,8 @@ namespace Dorvitec.Services
         public static string GetBaseDirectory()
         {
             // For a service this is the folder of the executable, not the working directory, which
-            // is the system folder.
-            return AppDomain.CurrentDomain.BaseDirectory;
+            // is the system folder; nor the AppDomain's base, which under installutil is its own.
+            return System.IO.Path.GetDirectoryName(typeof(Configure).Assembly.Location);
         }
     }
 }
