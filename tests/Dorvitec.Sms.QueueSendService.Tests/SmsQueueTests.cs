@@ -36,37 +36,17 @@ public class SmsQueueTests
             + "\nLogDir=" + Path.GetDirectoryName(Log) + "\nInstallServiceName=QueueSms\nInstallServiceDisplayName=排队短信\n");
     }
 
-    static DataTable Query(string sql, params object[] values)
-    {
-        using (SqlConnection cn = new SqlConnection(TestEnv.ConnectionString))
-        {
-            SqlCommand cmd = new SqlCommand(sql, cn);
-            for (int i = 0; i < values.Length; i++)
-            {
-                cmd.Parameters.AddWithValue("@p" + i, values[i]);
-            }
-            DataTable dt = new DataTable();
-            new SqlDataAdapter(cmd).Fill(dt);
-            return dt;
-        }
-    }
-
-    static string[] Record()
-    {
-        return File.Exists(TestEnv.GatewayRecord) ? File.ReadAllLines(TestEnv.GatewayRecord) : new string[0];
-    }
-
     [Fact]
     public void DoSendDeletesAndLogsSentRowsAndKeepsFailedOnes()
     {
         Ini(TestEnv.ConnectionString);
         string text = "排队短信 " + Guid.NewGuid().ToString("N"), ini = File.ReadAllText(SmsIni);
-        Query("DELETE FROM SmsQueue");
+        TestEnv.Query("DELETE FROM SmsQueue");
         string insert = "INSERT INTO SmsQueue(MobileTel,Message,Operator,Vip,VipName,SmsType,Account,Customer_ID) VALUES(@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7)";
-        Query(insert, "13900000021", text + "A", "admin", "V021", "张三", "营销短信", "admin", "C01");
-        Query(insert, "23900000022", text + "B", "admin", "V022", "李四", "营销短信", "admin", "C01");
-        Query(insert, DBNull.Value, text + "C", "admin", "V023", "王五", "营销短信", "admin", "C01");
-        int before = Record().Length;
+        TestEnv.Query(insert, "13900000021", text + "A", "admin", "V021", "张三", "营销短信", "admin", "C01");
+        TestEnv.Query(insert, "23900000022", text + "B", "admin", "V022", "李四", "营销短信", "admin", "C01");
+        TestEnv.Query(insert, DBNull.Value, text + "C", "admin", "V023", "王五", "营销短信", "admin", "C01");
+        int before = TestEnv.Record().Length;
         File.WriteAllText(SmsIni, Regex.Replace(ini, @"(?m)^SmsProviderID=.*$", "SmsProviderID=2"));
         try
         {
@@ -76,9 +56,9 @@ public class SmsQueueTests
         {
             File.WriteAllText(SmsIni, ini);
         }
-        Assert.Equal(new[] { "Emay\t13900000021\t" + text + "A" }, Record().Skip(before));
-        Assert.Equal(new[] { text + "B", text + "C" }, Query("SELECT Message FROM SmsQueue ORDER BY ID").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
-        DataTable log = Query("SELECT Tel,Vip,VipName,Succeed,Status,SmsType,Customer_ID FROM Sms_Log WHERE MsgContent LIKE @p0", text + "%");
+        Assert.Equal(new[] { "Emay\t13900000021\t" + text + "A" }, TestEnv.Record().Skip(before));
+        Assert.Equal(new[] { text + "B", text + "C" }, TestEnv.Query("SELECT Message FROM SmsQueue ORDER BY ID").Rows.Cast<DataRow>().Select(r => r[0].ToString()));
+        DataTable log = TestEnv.Query("SELECT Tel,Vip,VipName,Succeed,Status,SmsType,Customer_ID FROM Sms_Log WHERE MsgContent LIKE @p0", text + "%");
         Assert.Equal("13900000021|V021|张三|1|发送成功|营销短信|C01", string.Join("|", log.Rows.Cast<DataRow>().Single().ItemArray));
         Assert.Contains("执行排队短信发送完毕，成功1条，失败1条。", File.ReadAllText(Log));
     }

@@ -1,13 +1,11 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using System.Xml.Linq;
 using Dorvitec.Sms.SendService;
-using Microsoft.Win32;
 using Xunit;
 using YM = Dorvitec.Sms.YM.PostMsgAPI;
 
@@ -24,16 +22,10 @@ public class SendServiceTests
 
     static SendServiceTests()
     {
-        RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\wow6432node\MCS\CNString");
-        key.SetValue("DataSource", "127.0.0.1," + TestEnv.SqlPort);
-        key.SetValue("Catalog", "Dorvitec");
-        key.SetValue("LoginMode", "sql");
-        key.SetValue("UserId", "sa");
-        key.SetValue("PassWord", "Dorvitec123");
-        key.DeleteValue("PassWord1", false);
+        TestEnv.SetRegistryConnection();
         SetOptions("Dorvitec_Sms_DX_SmsAPIServer_SDKService", "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("DORVITEC_GATEWAY_PORT") ?? "18081") + "/sdk/SDKService");
 
-        Sql("DELETE FROM Sms_MessageTemplate WHERE Name=@p0; INSERT INTO Sms_MessageTemplate(Name,Content) VALUES(@p0,@p1)", "测试生日模板", Template);
+        TestEnv.Query("DELETE FROM Sms_MessageTemplate WHERE Name=@p0; INSERT INTO Sms_MessageTemplate(Name,Content) VALUES(@p0,@p1)", "测试生日模板", Template);
         DateTime month = new DateTime(1992, DateTime.Today.Month, 1), ahead = DateTime.Today.AddDays(40);
         Member("A", "张三", "13800005001", month, true, 120.5m, 88m);
         Member("B", "李四", "13800005002", new DateTime(1992, ahead.Month, ahead.Day), true, 5m, 0m);
@@ -41,24 +33,11 @@ public class SendServiceTests
         Member("D", "赵六", "23800005004", month, true, 0m, 0m);
     }
 
-    static DataTable Sql(string sql, params object[] values)
-    {
-        using (SqlConnection cn = new SqlConnection(TestEnv.ConnectionString))
-        {
-            SqlCommand cmd = new SqlCommand(sql, cn);
-            for (int i = 0; i < values.Length; i++)
-                cmd.Parameters.AddWithValue("@p" + i, values[i]);
-            DataTable dt = new DataTable();
-            new SqlDataAdapter(cmd).Fill(dt);
-            return dt;
-        }
-    }
-
     /// <summary>A member and one VipLedger row of points and stored value.</summary>
     static void Member(string vip, string name, string tel, DateTime birth, bool posted, decimal integral, decimal amount)
     {
-        Sql("INSERT INTO CustomerVip(Vip,Name,MobileTel,BirthDate,Posted) VALUES(@p0,@p1,@p2,@p3,@p4)", Tag + vip, name, tel, birth, posted);
-        Sql("INSERT INTO VipLedger(Vip,Integral,Amount) VALUES(@p0,@p1,@p2)", Tag + vip, integral, amount);
+        TestEnv.Query("INSERT INTO CustomerVip(Vip,Name,MobileTel,BirthDate,Posted) VALUES(@p0,@p1,@p2,@p3,@p4)", Tag + vip, name, tel, birth, posted);
+        TestEnv.Query("INSERT INTO VipLedger(Vip,Integral,Amount) VALUES(@p0,@p1,@p2)", Tag + vip, integral, amount);
     }
 
     static void SetOptions(params string[] nameValues)
@@ -71,12 +50,12 @@ public class SendServiceTests
 
     static string[] Gateway()
     {
-        return File.Exists(TestEnv.GatewayRecord) ? File.ReadAllLines(TestEnv.GatewayRecord).Where(l => l.Contains(Tag)).ToArray() : new string[0];
+        return TestEnv.Record().Where(l => l.Contains(Tag)).ToArray();
     }
 
     static DataRow[] Logs()
     {
-        return Sql("SELECT Vip,Tel,MsgContent,Succeed,Status,Operator FROM Sms_Log WHERE Vip LIKE @p0 ORDER BY ID", Tag + "%").Select();
+        return TestEnv.Query("SELECT Vip,Tel,MsgContent,Succeed,Status,Operator FROM Sms_Log WHERE Vip LIKE @p0 ORDER BY ID", Tag + "%").Select();
     }
 
     /// <summary>

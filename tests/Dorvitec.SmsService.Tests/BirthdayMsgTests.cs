@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
@@ -13,6 +12,7 @@ using Xunit;
 /// </summary>
 public class BirthdayMsgTests
 {
+    const string AddVip = "INSERT INTO CustomerVip(Vip,Name,Sex,MobileTel,BirthDate,Flag) VALUES(@p0,@p1,@p2,@p3,@p4,@p5)";
     static readonly string Log = Path.Combine(TestEnv.BaseDirectory, "logs", "SS" + DateTime.Today.ToString("yyyyMMdd") + ".log");
 
     static void Ini(string cnn)
@@ -26,45 +26,20 @@ public class BirthdayMsgTests
         File.WriteAllText(sms, Regex.Replace(Regex.Replace(File.ReadAllText(sms), @"(?m)^ServiceUrl=.*$", "ServiceUrl=http://127.0.0.1:" + port + "/openmas"), @"(?m)^SmsProviderID=.*$", "SmsProviderID=1"));
     }
 
-    static string[] Record()
-    {
-        return File.Exists(TestEnv.GatewayRecord) ? File.ReadAllLines(TestEnv.GatewayRecord) : new string[0];
-    }
-
-    static void AddVip(string vip, string name, string sex, object mobile, DateTime birth, int flag)
-    {
-        using (SqlConnection cn = new SqlConnection(TestEnv.ConnectionString))
-        {
-            cn.Open();
-            SqlCommand cmd = new SqlCommand("INSERT INTO CustomerVip(Vip,Name,Sex,MobileTel,BirthDate,Flag) VALUES(@Vip,@Name,@Sex,@Mob,@Birth,@Flag)", cn);
-            cmd.Parameters.AddWithValue("@Vip", vip);
-            cmd.Parameters.AddWithValue("@Name", name);
-            cmd.Parameters.AddWithValue("@Sex", sex);
-            cmd.Parameters.AddWithValue("@Mob", mobile);
-            cmd.Parameters.AddWithValue("@Birth", birth);
-            cmd.Parameters.AddWithValue("@Flag", flag);
-            cmd.ExecuteNonQuery();
-        }
-    }
-
     [Fact]
     public void DoSendSendsTheFilledTemplateToTodaysBirthdaysOnly()
     {
         Ini(TestEnv.ConnectionString);
         DateTime today = DateTime.Today, birth = new DateTime(1992, today.Month, today.Day);
         string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
-        using (SqlConnection cn = new SqlConnection(TestEnv.ConnectionString))
-        {
-            cn.Open();
-            new SqlCommand("DELETE FROM CustomerVip", cn).ExecuteNonQuery();
-        }
-        AddVip("B" + tag, "王芳", "女", "13800000011", birth, 0);
-        AddVip("F" + tag, "李雷", "男", "13800000012", birth, 1);
-        AddVip("D" + tag, "赵敏", "女", "13800000013", birth.AddDays(1), 0);
-        AddVip("N" + tag, "周强", "男", DBNull.Value, birth, 0);
-        int before = Record().Length;
+        TestEnv.Query("DELETE FROM CustomerVip");
+        TestEnv.Query(AddVip, "B" + tag, "王芳", "女", "13800000011", birth, 0);
+        TestEnv.Query(AddVip, "F" + tag, "李雷", "男", "13800000012", birth, 1);
+        TestEnv.Query(AddVip, "D" + tag, "赵敏", "女", "13800000013", birth.AddDays(1), 0);
+        TestEnv.Query(AddVip, "N" + tag, "周强", "男", DBNull.Value, birth, 0);
+        int before = TestEnv.Record().Length;
         BirthdayMsg.DoSend(today);
-        Assert.Equal(new[] { "OpenMAS\t13800000011\t王芳女士，" + today.ToString("M月dd日") + "(" + today.ToString("yyyy年M月dd日") + ")，卡号B" + tag }, Record().Skip(before));
+        Assert.Equal(new[] { "OpenMAS\t13800000011\t王芳女士，" + today.ToString("M月dd日") + "(" + today.ToString("yyyy年M月dd日") + ")，卡号B" + tag }, TestEnv.Record().Skip(before));
         Assert.Contains("执行VIP生日短信发送完毕，成功1条，失败0条。", File.ReadAllText(Log));
     }
 
@@ -72,9 +47,9 @@ public class BirthdayMsgTests
     public void DoSendWithoutConnectionStringLogsItAndSendsNothing()
     {
         Ini("");
-        int before = Record().Length;
+        int before = TestEnv.Record().Length;
         BirthdayMsg.DoSend(DateTime.Today);
-        Assert.Equal(before, Record().Length);
+        Assert.Equal(before, TestEnv.Record().Length);
         Assert.Contains("数据库连接字符串不存在，终止操作。", File.ReadAllText(Log));
     }
 

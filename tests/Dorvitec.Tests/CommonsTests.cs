@@ -73,13 +73,7 @@ public class CommonsTests
     [Fact]
     public void ConnectionStringComesFromTheRegistry()
     {
-        RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\wow6432node\MCS\CNString");
-        key.SetValue("DataSource", "127.0.0.1," + TestEnv.SqlPort);
-        key.SetValue("Catalog", "Dorvitec");
-        key.SetValue("LoginMode", "sql");
-        key.SetValue("UserId", "sa");
-        key.SetValue("PassWord", "Dorvitec123");
-        key.DeleteValue("PassWord1", false);
+        RegistryKey key = TestEnv.SetRegistryConnection();
         string expected = "server=127.0.0.1," + TestEnv.SqlPort + ";database=Dorvitec;uid=sa;pwd=Dorvitec123";
         Assert.Equal(expected, Configuration.GetConnectionString());
         // PassWord1, when present, wins and is read through EncryptEx.
