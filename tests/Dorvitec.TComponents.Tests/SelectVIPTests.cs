@@ -74,6 +74,17 @@ INSERT INTO VipLedger (Vip, Integral) VALUES ('SV01', 100), ('SV01', 50), ('SV02
     }
 
     [Fact]
+    public void ModuleXmlLoadsTheControlByItsId()
+    {
+        System.IO.File.WriteAllText(System.IO.Path.Combine(Util.GetDirectoryName(), "module.xml"), "<Modules><Module><id>SelectVIP</id>"
+            + "<file>Dorvitec.TComponents.dll</file><type>Dorvitec.TComponents.SelectVIP</type><showas>dialog</showas></Module></Modules>");
+        Util.Reset();
+        Assert.Equal(typeof(SelectVIP).FullName, Util.LoadControl("SelectVIP").GetType().FullName);
+        Assert.Equal("dialog", Util.GetControlShowType("SelectVIP"));
+        Assert.Null(Util.LoadControl("NoSuchModule"));
+    }
+
+    [Fact]
     public void NameAndBirthdayRangeListTheMatchingVips()
     {
         SelectVIP v = NewSelectVIP();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Data.OracleClient;
 using System.Data.SqlClient;
 using Dorvitec.TCommons;
 using Dorvitec.TDataAccess;
@@ -31,6 +32,21 @@ public class DataAccessTests
     static string NewVip()
     {
         return "T" + Guid.NewGuid().ToString("N").Substring(0, 12);
+    }
+
+    [Fact]
+    public void EachDatabaseTypeBuildsItsProvidersObjects()
+    {
+        // The callers' type names (cmVarChar, Integer, LongChar, SqlServer2000) reach each provider's switch
+        // (Mono has no OleDb provider, so that path is not run here).
+        IDataParameter sql = new DataAccess("", DataAccessStruct.DatabaseType.SqlServer2000).AddParameter("@a", DataAccessStruct.DataType.cmVarChar);
+        Assert.Equal(SqlDbType.VarChar, ((SqlParameter)sql).SqlDbType);
+        OracleParameter oracle = (OracleParameter)new DataAccess("", "Oracle").AddParameter("a", DataAccessStruct.DataType.Integer, 4);
+        Assert.Equal(OracleType.Int32, oracle.OracleType);
+        oracle = (OracleParameter)new DataAccess("", "Oracle").AddParameter("a", DataAccessStruct.DataType.LongChar, 10, ParameterDirection.Output);
+        Assert.Equal(OracleType.Clob, oracle.OracleType);
+        Assert.Equal(ParameterDirection.Output, oracle.Direction);
+        Assert.IsType<OracleCommand>(new DataAccess("", "Oracle").NewCommand());
     }
 
     [Fact]
