@@ -11,20 +11,19 @@ export DORVITEC_GATEWAY_RECORD=$PWD/$T/gateway-record.txt
 rm -rf $T/test.db* $T/userdata "$DORVITEC_GATEWAY_RECORD"
 python3 stubs/sqlserver/tds_server.py --port $DORVITEC_SQL_PORT --db $T/test.db --user sa --password Dorvitec123 sql/schema.sql sql/providers.sql > $T/sqlserver.log 2>&1 &
 pids=$!
-if [ -f stubs/gateway/sms_gateway.py ]; then
-  python3 stubs/gateway/sms_gateway.py --port $DORVITEC_GATEWAY_PORT --record "$DORVITEC_GATEWAY_RECORD" > $T/gateway.log 2>&1 &
-  pids="$pids $!"
-fi
+python3 stubs/gateway/sms_gateway.py --port $DORVITEC_GATEWAY_PORT --record "$DORVITEC_GATEWAY_RECORD" > $T/gateway.log 2>&1 &
+pids="$pids $!"
 trap 'kill $pids 2>/dev/null' EXIT
-for i in $(seq 50); do grep -q listening $T/sqlserver.log 2>/dev/null && break; sleep 0.2; done
+for i in $(seq 50); do [ "$(cat $T/sqlserver.log $T/gateway.log | grep -c listening)" -ge 2 ] && break; sleep 0.2; done
 # One runner process a test assembly, without AppDomains (Mono may hang unloading one): the runner is
 # copied beside the tests, so the program's folder is bin/tests, and the assembly's .config is its own.
-cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.runner.*.dll $T/
+runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472
+cp $runner/xunit.console.exe $runner/xunit.runner.*.dll $T/
 rm -f $T/*.Tests.xml
 for d in $T/*.Tests.dll; do
   cp "$d.config" $T/xunit.console.exe.config 2>/dev/null || rm -f $T/xunit.console.exe.config
   # each assembly keeps its own user settings, as each program does
-  XDG_DATA_HOME=$PWD/$T/userdata/$(basename "$d") xvfb-run -a mono $T/xunit.console.exe "$d" -noappdomain -parallel none -xml "${d%.dll}.xml"
+  XDG_DATA_HOME=$PWD/$T/userdata/$(basename "$d") timeout 600 xvfb-run -a mono $T/xunit.console.exe "$d" -noappdomain -parallel none -xml "${d%.dll}.xml"
 done
 python3 - $T <<'PY'
 import sys, glob, xml.etree.ElementTree as ET
