@@ -151,29 +151,14 @@ int GetPrivateProfileString(const char *sec, const char *key, const char *def,
     char p[PATH_MAX], name[1024];
     const char *v;
     ini_t f;
-    int sb, se, kl, i, o = 0, cut = 0;
+    int sb, se, kl, i;
     size_t n;
 
     if (!ret || size <= 0) return 0;
     ret[0] = 0;
     fix_path(path ? path : "win.ini", p);
     if (!load(p, &f)) return 0;
-    if (!sec || !key) {                 /* list section names, or a section's keys */
-        int has = sec ? find(&f, sec, NULL, &sb, &se, &kl) : 1;
-        for (i = sec ? sb + 1 : 0; has && i < (sec ? se : f.n); i++)
-            if (sec ? is_key(f.line[i], name, sizeof name, NULL)
-                    : is_section(f.line[i], name, sizeof name))
-                for (const char *c = name; ; c++) {
-                    if (o < size - 2) ret[o++] = *c; else cut = 1;
-                    if (!*c) break;
-                }
-        unload(&f);
-        if (size < 2) return 0;
-        if (cut) { ret[size - 2] = ret[size - 1] = 0; return size - 2; }
-        ret[o] = 0;
-        return o;
-    }
-    if (find(&f, sec, key, &sb, &se, &kl) && kl >= 0) {
+    if (sec && key && find(&f, sec, key, &sb, &se, &kl) && kl >= 0) {
         is_key(f.line[kl], name, sizeof name, &v);
         while (isspace((unsigned char)*v)) v++;
         n = strlen(v);
