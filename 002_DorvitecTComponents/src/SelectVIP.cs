@@ -744,11 +744,12 @@ namespace Dorvitec.TComponents
 				// p_GetVipIntegral reads the VIP list from a table.
 				if (sbIntegral.Length > 0) sb.AppendLine(string.Format("INTO [{0}]", tempVipTable));
 				sb.AppendLine(" FROM customervip a WITH (NOLOCK)");
-				// Chosen stores take precedence. Only when no store is chosen and the user lacks
-				// the all-store right is the list limited to the user's rows in RightCust.
+				// Chosen stores take precedence. Only when no store is chosen, rights are switched on
+				// and the user lacks the all-store right is the list limited to the user's rows in
+				// RightCust.
 				if (!string.IsNullOrEmpty(customerCache))
 					sb.AppendFormat("INNER JOIN [{0}] ccc ON a.customer_id=ccc.Customer_Id", customerCache);
-				else if (!Dorvitec.TCommons.Util.ExistsAllCustomerRight(UserNo))
+				else if (!Dorvitec.TCommons.Util.ExistsAllCustomerRight(UserNo) && UseRight)
 					sb.AppendFormat("INNER JOIN [RightCust] rc ON a.customer_id=rc.Customer_Id AND rc.UserNo='{0}'", EscapeSql(UserNo));
 				// "1=1" lets every filter from getFormula start with " AND" whether or not any
 				// came before it.

@@ -186,6 +186,7 @@ namespace Dorvitec.Sms.SendService
                                                             INNER JOIN [{1}] B ON A.Vip=b.Vip
                                             ", datatablename, tablename);
                        da.ExecuteNonQuery(sql);
+                       da.ExecuteNonQuery(Util.GetDropTmpTableString(tablename));
                    }
                    if (existsAmount)
                    {
@@ -207,6 +208,7 @@ namespace Dorvitec.Sms.SendService
                                                             INNER JOIN [{1}] B ON A.Vip=b.Vip
                                             ", datatablename, tablename);
                        da.ExecuteNonQuery(sql);
+                       da.ExecuteNonQuery(Util.GetDropTmpTableString(tablename));
                    }
                    // Column aliases match the template placeholders, so the loop below fills
                    // balances the same way as any CustomerVip column.
@@ -215,6 +217,7 @@ namespace Dorvitec.Sms.SendService
                                             INNER JOIN [{0}] b ON a.Vip=b.Vip
                                 ", datatablename);
                    dt = da.ExecuteQueryDataTable(sql);
+                   da.ExecuteNonQuery(Util.GetDropTmpTableString(datatablename));
                    //初始化
                    string account = AccountSettings.SmsAccount;
                    string pwd = TSecurity.Decode(AccountSettings.SmsPassword);

@@ -159,6 +159,7 @@ namespace Dorvitec.TCommons
                     object pwd = oRsg.GetValue("PassWord", null);
                     sConn += ";pwd=" + (pwd1 != null ? EncryptEx(pwd1.ToString(), "TorvoZa") : (pwd == null ? "" : pwd.ToString()));
                 }
+                oRsg.Close();
             }
             catch (Exception ex)
             {

@@ -81,6 +81,22 @@ namespace Dorvitec.TCommons
                         }
                         break;
                     }
+                case enumExportType.TXT:
+                    {
+                        // 文本驱动以文件名作表名，文件须带扩展名
+                        sqlString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=\"text;HDR=Yes;FMT=Delimited\"";
+                        connectionString = string.Format(sqlString, path);
+                        if (!fileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
+                        {
+                            fileName += ".txt";
+                        }
+                        break;
+                    }
+                case enumExportType.XML:
+                    {
+                        dataSource.WriteXml(file);
+                        return;
+                    }
             }
 
             try

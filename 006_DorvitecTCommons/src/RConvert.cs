@@ -35,7 +35,7 @@ namespace Dorvitec.TCommons
             {
                 sguid = obj.ToString();
             }
-            return new Guid(sguid);
+            return sguid.Length == 0 ? Guid.Empty : new Guid(sguid);
         }
 
         public static string ConvertToString(object obj)
@@ -67,7 +67,7 @@ namespace Dorvitec.TCommons
                 }
                 else
                 {
-                    str = str.Substring(start, count);
+                    str = str.Substring(start, Math.Min(count, str.Length - start));
                 }
             }
             int i = 0;
@@ -131,7 +131,7 @@ namespace Dorvitec.TCommons
                 }
                 else
                 {
-                    str = str.Substring(start, count);
+                    str = str.Substring(start, Math.Min(count, str.Length - start));
                 }
             }
             decimal d = 0.0M;

@@ -183,9 +183,15 @@ namespace Dorvitec.Sms.OpenMAS
             mobile = mobile.Replace(" ", "");
             string[] smobile = mobile.Split(',');
 
-            // The gateway result is discarded and an empty string is always returned, so callers
-            // cannot tell success from a gateway error code through this method.
+            // Any gateway result other than 1 becomes an exception; on success an empty string is
+            // returned.
             string ret = oms.SendMessage(smobile, (string)content, corpID, username, password);
+            int code = 0;
+            int.TryParse(ret, out code);
+            if (code != 1)
+            {
+                ThrowException(ret, errMsg(code));
+            }
             return "";
         }
 
@@ -201,6 +207,12 @@ namespace Dorvitec.Sms.OpenMAS
             // The list is passed as given, without the separator cleanup the string overload
             // applies; a null list throws before any request is made.
             string ret = oms.SendMessage(lsMobile.ToArray(), (string)content, corpID, username, password);
+            int code = 0;
+            int.TryParse(ret, out code);
+            if (code != 1)
+            {
+                ThrowException(ret, errMsg(code));
+            }
             return "";
         }
         #endregion

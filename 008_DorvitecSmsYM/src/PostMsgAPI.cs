@@ -217,6 +217,8 @@ namespace Dorvitec.Sms.YM
                 // 200; only shorter lists use the single direct send below.
                 if (lsMobile.Count >= MaxMobileNumber)
                 {
+                    // The batches are taken from a copy, so the caller's list stays as it was.
+                    lsMobile = new List<string>(lsMobile);
                     //循环发送
                     while (lsMobile.Count >= 1)
                     {
@@ -231,9 +233,8 @@ namespace Dorvitec.Sms.YM
                         {
                             ThrowException(nResult.ToString(), errMsg(nResult));
                         }
-                        // Removing the sent batch from the front is what ends the loop, so the
-                        // caller's list is empty once every batch has gone out; if a batch throws,
-                        // the numbers from that batch onward stay in the list.
+                        // Removing the sent batch from the front of the copy is what ends the
+                        // loop.
                         lsMobile.RemoveRange(0, count);
 
                     }

@@ -20,6 +20,7 @@ namespace Dorvitec.TComponents.Example
             Control control = Util.LoadControl("SelectVIP");
             // 控件由 module.xml 按文件载入，其属性通过反射设置和读取
             control.GetType().GetProperty("UserNo").SetValue(control, args.Length > 0 ? args[0] : "", null);
+            control.GetType().GetProperty("UseRight").SetValue(control, true, null);
             Form form = new Form();
             form.Text = "选择VIP";
             form.ClientSize = control.Size;

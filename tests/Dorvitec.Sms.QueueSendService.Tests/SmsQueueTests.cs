@@ -70,4 +70,11 @@ public class SmsQueueTests
         ServiceInstaller si = new ProjectInstaller().Installers.OfType<ServiceInstaller>().Single();
         Assert.Equal("QueueSms|排队短信", si.ServiceName + "|" + si.DisplayName);
     }
+
+    [Fact]
+    public void ConvertServiceKeepsDatesAndLongsWhole()
+    {
+        Assert.Equal(DbType.DateTime, Torvoza.Core.ConvertService.ConvertDbType(typeof(DateTime)));
+        Assert.Equal("BIGINT", Torvoza.Core.ConvertService.ConvertToSqlType(typeof(long)));
+    }
 }

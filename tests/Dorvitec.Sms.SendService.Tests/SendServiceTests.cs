@@ -87,6 +87,8 @@ public class SendServiceTests
             Thread.Sleep(3000);
             Assert.Equal(logs.Length, Logs().Length);
             Assert.Equal(sent, Gateway());
+            // the run's work tables are dropped
+            Assert.Equal(0, TestEnv.Query("SELECT COUNT(*) FROM tempdb..sysobjects WHERE name LIKE '##%'").Rows[0][0]);
             sent = sent.Skip(before).ToArray();
             return logs.Skip(start).OrderBy(r => (string)r["Vip"]).ToArray();
         }

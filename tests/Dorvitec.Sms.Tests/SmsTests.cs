@@ -59,6 +59,16 @@ public class SmsTests
     }
 
     [Fact]
+    public void OpenMasRefusalThrowsItsCode()
+    {
+        ISms sms = Utils.NewSms(da, 1, AccountSettings.SmsAccount, "wrong", true);
+        string text = Text();
+        Assert.Equal("-2", Code(() => sms.SendMessage("13800000001", text, "")));
+        Assert.Equal("-2", Code(() => sms.SendMessage(new List<string> { "13800000001" }, text, "")));
+        Assert.Empty(Sent(text));
+    }
+
+    [Fact]
     public void YmSendsBatchesOf200UntilARefusedNumber()
     {
         ISms sms = NewSms(2);
@@ -68,7 +78,7 @@ public class SmsTests
         string text = Text();
         Assert.Equal("307", Code(() => sms.SendMessage(numbers, text, "")));
         Assert.Equal(400, Sent(text).Length);   // 200 + 200 sent, the batch of 50 refused
-        Assert.Equal(50, numbers.Count);
+        Assert.Equal(450, numbers.Count);   // the caller's list is left whole
         Assert.Equal(balance - 400, sms.GetBalance("", "", ""));
     }
 

@@ -60,4 +60,10 @@ public class BirthdayMsgTests
         ServiceInstaller si = new ProjectInstaller().Installers.OfType<ServiceInstaller>().Single();
         Assert.Equal("BirthdaySms|会员生日短信", si.ServiceName + "|" + si.DisplayName);
     }
+
+    [Fact]
+    public void ConvertServiceGivesLongABigintColumn()
+    {
+        Assert.Equal("BIGINT", Torvoza.Core.ConvertService.ConvertToSqlType(typeof(long)));
+    }
 }

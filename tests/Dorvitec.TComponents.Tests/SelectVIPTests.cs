@@ -37,10 +37,11 @@ INSERT INTO VipLedger (Vip, Integral) VALUES ('SV01', 100), ('SV01', 50), ('SV02
     }
 
     /// <summary>The control as a host shows it; only the seeded VIPs (card number "SV0").</summary>
-    static SelectVIP NewSelectVIP(string userNo = "svadmin")
+    static SelectVIP NewSelectVIP(string userNo = "svadmin", bool useRight = true)
     {
         SelectVIP v = new SelectVIP();
         v.UserNo = userNo;
+        v.UseRight = useRight;
         Form form = new Form();
         form.Controls.Add(v);
         form.Show();
@@ -119,6 +120,7 @@ INSERT INTO VipLedger (Vip, Integral) VALUES ('SV01', 100), ('SV01', 50), ('SV02
     public void WithoutTheAllStoreRightOnlyTheUsersStoresAreListed()
     {
         Assert.Equal(new[] { "SV02", "SV04" }, Query(NewSelectVIP("svuser")));
+        Assert.Equal(new[] { "SV01", "SV02", "SV03", "SV04" }, Query(NewSelectVIP("svuser", false)));
     }
 
     [Fact]

@@ -54,6 +54,7 @@ public class CommonsTests
         Assert.Equal(12.5m, RConvert.ConvertToDecimal("12.5"));
         Assert.Equal(DateTime.MinValue, RConvert.ConvertToDateTime("not a date"));
         Assert.Equal(Guid.Empty, RConvert.ConvertToGuid(null));
+        Assert.Equal(Guid.Empty, RConvert.ConvertToGuid(""));
         Assert.Equal(DataAccessStruct.DatabaseType.Xml, RConvert.ConvertToEnum<DataAccessStruct.DatabaseType>("Xml"));
         int hour, minute;
         RConvert.ParseTime("08:30", out hour, out minute);
@@ -80,6 +81,20 @@ public class CommonsTests
         key.SetValue("PassWord1", Configuration.EncryptEx("Dorvitec123", "TorvoZa"));
         Assert.Equal(expected, Configuration.GetConnectionString());
         key.DeleteValue("PassWord1");
+    }
+
+    [Fact]
+    public void ExportDataWritesXml()
+    {
+        System.Data.DataTable vips = new System.Data.DataTable("vip");
+        vips.Columns.Add("name");
+        vips.Rows.Add("王芳");
+        string file = Path.GetTempPath() + "\\export" + Guid.NewGuid().ToString("N") + ".xml";
+        new ExportData { DataSource = vips, ExportType = ExportData.enumExportType.XML }.Export(file);
+        System.Data.DataSet read = new System.Data.DataSet();
+        read.ReadXml(file);
+        Assert.Equal("王芳", read.Tables["vip"].Rows[0]["name"]);
+        File.Delete(file);
     }
 
     [Fact]

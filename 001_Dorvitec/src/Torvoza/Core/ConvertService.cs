@@ -22,8 +22,7 @@ namespace Torvoza.Core
 				case "system.int16": return DbType.Int16; 
 				case "system.int64": return DbType.Int64; 
 				case "system.boolean": return DbType.Boolean; 
-				// DateTime is mapped to a string database type, not a date type.
-				case "system.datetime": return DbType.String;
+				case "system.datetime": return DbType.DateTime;
 				case "system.decimal": return DbType.Decimal; 
 				case "system.double": return DbType.Double; 
 				case "system.int32": return DbType.Int32; 
@@ -47,10 +46,10 @@ namespace Torvoza.Core
         {
             switch (type.FullName.ToLower())
             {
-                // Int64 also maps to INT, so values above the 32-bit range will not fit.
                 case "system.int32":
-                case "system.int64":                        
                     return "INT";
+                case "system.int64":
+                    return "BIGINT";
                 case "system.boolean":                    
                     return "BIT";
                 case "system.datetime":
@@ -105,9 +104,9 @@ namespace Torvoza.Core
             {
                 val = obj.ToString();
             }
-            // An empty or badly formed string makes the Guid constructor throw; only null and
-            // DBNull give Guid.Empty.
-            return new Guid(val);
+            // Null, DBNull and an empty string give Guid.Empty; a badly formed string makes the
+            // Guid constructor throw.
+            return val.Length == 0 ? Guid.Empty : new Guid(val);
         }
 
         /// <summary>
@@ -166,8 +165,8 @@ namespace Torvoza.Core
                 }
                 else
                 {
-                    // A count running past the end of the string makes Substring throw.
-                    str = str.Substring(start, count);
+                    // A count running past the end of the string takes the rest of it.
+                    str = str.Substring(start, Math.Min(count, str.Length - start));
                 }
             }
             int i = 0;
@@ -266,7 +265,7 @@ namespace Torvoza.Core
                 }
                 else
                 {
-                    str = str.Substring(start, count);
+                    str = str.Substring(start, Math.Min(count, str.Length - start));
                 }
             }
             decimal i = 0.0m;

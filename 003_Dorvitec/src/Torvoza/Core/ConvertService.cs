@@ -23,9 +23,7 @@ namespace Torvoza.Core
                 case "system.boolean":
                     return DbType.Boolean;
                 case "system.datetime":
-                    // DateTime maps to DbType.String, not DbType.DateTime, so dates are passed as
-                    // text.
-                    return DbType.String;
+                    return DbType.DateTime;
                 case "system.decimal":
                     return DbType.Decimal;
                 case "system.double":
@@ -62,10 +60,9 @@ namespace Torvoza.Core
             switch (type.FullName.ToLower())
             {
                 case "system.int32":
-                case "system.int64":
-                    // Int64 also maps to INT, so values beyond the Int32 range will not fit a
-                    // column created from this.
                     return "INT";
+                case "system.int64":
+                    return "BIGINT";
                 case "system.boolean":
                     return "BIT";
                 case "system.datetime":
@@ -124,9 +121,8 @@ namespace Torvoza.Core
                 str = obj.ToString();
             }
 
-            // An empty string reaches the Guid constructor here and throws FormatException; only
-            // null or DBNull give Guid.Empty.
-            return new Guid(str);
+            // An empty string gives Guid.Empty, as null and DBNull do.
+            return str.Length == 0 ? Guid.Empty : new Guid(str);
         }
 
         /// <summary>
@@ -180,7 +176,7 @@ namespace Torvoza.Core
             string s = obj.ToString();
 
             // When start is out of range the whole string is parsed. An in-range start with count
-            // running past the end makes Substring throw; it is not caught.
+            // running past the end takes the rest of the string.
             if (s.Length >= start && start >= 0)
             {
                 if (count <= -1)
@@ -189,7 +185,7 @@ namespace Torvoza.Core
                 }
                 else
                 {
-                    s = s.Substring(start, count);
+                    s = s.Substring(start, Math.Min(count, s.Length - start));
                 }
             }
 
@@ -298,7 +294,7 @@ namespace Torvoza.Core
                 }
                 else
                 {
-                    s = s.Substring(start, count);
+                    s = s.Substring(start, Math.Min(count, s.Length - start));
                 }
             }
 
