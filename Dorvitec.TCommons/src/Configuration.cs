@@ -16,58 +16,55 @@ namespace Dorvitec.TCommons
         /// <returns></returns>
         public static string Encrypt(string mstext, string CodeWord)
         {
-            string text = "";
-            string str2 = "8x3p5BeabcdfghijklmnoqrstuvwyzACDEFGHIJKLMNOPQRSTUVWXYZ 1246790-.#/\\!@$<>&*()[]{}';:,?=+~`^|%_";
+            string result = "";
+            string chars = "8x3p5BeabcdfghijklmnoqrstuvwyzACDEFGHIJKLMNOPQRSTUVWXYZ 1246790-.#/\\!@$<>&*()[]{}';:,?=+~`^|%_";
 
-            str2 = str2 + "\r";
-            str2 = str2 + "\n";
-            str2 = str2 + "\"";
+            chars = chars + "\r";
+            chars = chars + "\n";
+            chars = chars + "\"";
 
-            int num = 0;
-            int length = str2.Length;
+            int count = 0;
+            int length = chars.Length;
 
-            string[] strArray = new string[98];
-            strArray[0] = str2;
+            string[] rotations = new string[98];
+            rotations[0] = chars;
 
-            for (int num3 = 1; num3 < length; num3++)
+            for (int i = 1; i < length; i++)
             {
-                string str3 = strArray[num].Substring(0, 1);
-                string str4 = strArray[num].Substring(1);
-                strArray[num3] = str4 + str3;
-                num++;
+                string left = rotations[count].Substring(0, 1);
+                string right = rotations[count].Substring(1);
+                rotations[i] = right + left;
+                count++;
             }
 
-            string text2 = mstext;
-            int num4 = mstext.Length;
-            int num5 = CodeWord.Length;
-            string str5 = "";
-            int num6 = 0;
+            int textLength = mstext.Length;
+            int codeLength = CodeWord.Length;
+            int codeIndex = 0;
 
-            for (int num7 = 0; num7 < num4; num7++)
+            for (int i = 0; i < textLength; i++)
             {
-                string str6 = text2.Substring(num7, 1);
-                int index = str2.IndexOf(str6, 0);
-                string str7 = CodeWord.Substring(num6, 1);
+                string ch = mstext.Substring(i, 1);
+                int index = chars.IndexOf(ch, 0);
+                string codeChar = CodeWord.Substring(codeIndex, 1);
 
-                for (int num9 = 0; num9 < length; num9++)
+                for (int j = 0; j < length; j++)
                 {
-                    if (strArray[num9].Substring(index, 1) == str7)
+                    if (rotations[j].Substring(index, 1) == codeChar)
                     {
-                        str5 = strArray[num9].Substring(0, 1);
-                        text = text + str5;
+                        result = result + rotations[j].Substring(0, 1);
                         break;
                     }
                 }
 
-                num6++;
+                codeIndex++;
 
-                if (num6 >= num5)
+                if (codeIndex >= codeLength)
                 {
-                    num6 = 0;
+                    codeIndex = 0;
                 }
             }
 
-            return text;
+            return result;
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace Dorvitec.TCommons
             }
 
             string fileName = file.Substring(file.LastIndexOf('\\') + 1);
-            string connectionString = "", sqlString;
+            string connectionString = "", connectionFormat;
             string path = file.Substring(0, file.LastIndexOf('\\'));
             int lastIndex;
 
@@ -61,8 +61,8 @@ namespace Dorvitec.TCommons
             {
                 case enumExportType.DBF:
                     {
-                        sqlString = "Provider=Microsoft.Jet.OLEDB.4.0;Extended Properties=dbase 5.0;Persist Security Info=False;Data Source={0}";
-                        connectionString = string.Format(sqlString, path);
+                        connectionFormat = "Provider=Microsoft.Jet.OLEDB.4.0;Extended Properties=dbase 5.0;Persist Security Info=False;Data Source={0}";
+                        connectionString = string.Format(connectionFormat, path);
                         lastIndex = fileName.LastIndexOf(".dbf", StringComparison.OrdinalIgnoreCase);
                         if (0 <= lastIndex)
                         {
@@ -72,8 +72,8 @@ namespace Dorvitec.TCommons
                     }
                 case enumExportType.XLS:
                     {
-                        sqlString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=Excel 8.0";
-                        connectionString = string.Format(sqlString, file);
+                        connectionFormat = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=Excel 8.0";
+                        connectionString = string.Format(connectionFormat, file);
                         lastIndex = fileName.LastIndexOf(".xls", StringComparison.OrdinalIgnoreCase);
                         if (0 <= lastIndex)
                         {
@@ -84,8 +84,8 @@ namespace Dorvitec.TCommons
                 case enumExportType.TXT:
                     {
                         // 文本驱动以文件名作表名，文件须带扩展名
-                        sqlString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=\"text;HDR=Yes;FMT=Delimited\"";
-                        connectionString = string.Format(sqlString, path);
+                        connectionFormat = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=\"text;HDR=Yes;FMT=Delimited\"";
+                        connectionString = string.Format(connectionFormat, path);
                         if (!fileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
                         {
                             fileName += ".txt";
@@ -112,9 +112,9 @@ namespace Dorvitec.TCommons
                     OleDbCommandBuilder builder = new OleDbCommandBuilder(adapter);
                     DataSet ds = new DataSet();
                     adapter.Fill(ds);
-                    foreach (DataRow rows in dataSource.Rows)
+                    foreach (DataRow row in dataSource.Rows)
                     {
-                        ds.Tables[0].Rows.Add(rows.ItemArray);
+                        ds.Tables[0].Rows.Add(row.ItemArray);
                     }
                     adapter.Update(ds);
                 }

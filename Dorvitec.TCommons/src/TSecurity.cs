@@ -11,13 +11,13 @@ namespace Dorvitec.TCommons
     public class TSecurity
     {
         private static byte[] K_KEY = { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };
-        private static byte[] K_VI = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
+        private static byte[] K_IV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
 
         public static string Encode(string data)
         {
             DES des = DES.Create();
             des.Key = K_KEY;
-            des.IV = K_VI;
+            des.IV = K_IV;
 
             MemoryStream memStream = new MemoryStream();
             CryptoStream crpStream = new CryptoStream(memStream, des.CreateEncryptor(), CryptoStreamMode.Write);
@@ -35,7 +35,7 @@ namespace Dorvitec.TCommons
             MemoryStream memStream = new MemoryStream(buf);
             DES des = DES.Create();
             des.Key = K_KEY;
-            des.IV = K_VI;
+            des.IV = K_IV;
 
             CryptoStream crpStream = new CryptoStream(memStream, des.CreateDecryptor(), CryptoStreamMode.Read);
 

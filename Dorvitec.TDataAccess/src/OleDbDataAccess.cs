@@ -70,41 +70,41 @@ namespace Dorvitec.TDataAccess
 
         /// <summary>
         /// Adds Direction to the sized overload so stored-procedure output and return values can be
-        /// read back. The local is named pOracle but holds an OleDbParameter.
+        /// read back.
         /// </summary>
         public static OleDbParameter AddParameter(string name, DataType type, int size,ParameterDirection parameterDirection)
         {
-            OleDbParameter pOracle=null;
+            OleDbParameter pOleDb=null;
             switch (type)
             {
                 case DataType.Char:
-                     pOracle= new OleDbParameter(name, OleDbType.VarChar, size);
-                     pOracle.Direction=parameterDirection;
-                     return pOracle;
+                     pOleDb= new OleDbParameter(name, OleDbType.VarChar, size);
+                     pOleDb.Direction=parameterDirection;
+                     return pOleDb;
                 case DataType.Int:
-                     pOracle = new OleDbParameter(name, OleDbType.Integer, size);
-                     pOracle.Direction = parameterDirection;
-                     return pOracle;
+                     pOleDb = new OleDbParameter(name, OleDbType.Integer, size);
+                     pOleDb.Direction = parameterDirection;
+                     return pOleDb;
                 case DataType.Double:
-                     pOracle = new OleDbParameter(name, OleDbType.Decimal, size);
-                     pOracle.Direction = parameterDirection;
-                     return pOracle;
+                     pOleDb = new OleDbParameter(name, OleDbType.Decimal, size);
+                     pOleDb.Direction = parameterDirection;
+                     return pOleDb;
                 case DataType.DateTime:
-                     pOracle = new OleDbParameter(name, OleDbType.Date, size);
-                     pOracle.Direction = parameterDirection;
-                     return pOracle;
+                     pOleDb = new OleDbParameter(name, OleDbType.Date, size);
+                     pOleDb.Direction = parameterDirection;
+                     return pOleDb;
                 case DataType.ByteStream:
-                     pOracle = new OleDbParameter(name, OleDbType.Binary, size);
-                     pOracle.Direction = parameterDirection;
-                     return pOracle;
+                     pOleDb = new OleDbParameter(name, OleDbType.Binary, size);
+                     pOleDb.Direction = parameterDirection;
+                     return pOleDb;
                 case DataType.LongChar:
-                     pOracle = new OleDbParameter(name, OleDbType.LongVarChar, size);
-                     pOracle.Direction = parameterDirection;
-                     return pOracle;
+                     pOleDb = new OleDbParameter(name, OleDbType.LongVarChar, size);
+                     pOleDb.Direction = parameterDirection;
+                     return pOleDb;
                 default:
-                     pOracle = new OleDbParameter(name, OleDbType.VarChar, size);
-                     pOracle.Direction = parameterDirection;
-                     return pOracle;
+                     pOleDb = new OleDbParameter(name, OleDbType.VarChar, size);
+                     pOleDb.Direction = parameterDirection;
+                     return pOleDb;
             }          
         }        
         #endregion

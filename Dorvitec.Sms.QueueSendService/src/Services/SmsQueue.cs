@@ -59,9 +59,9 @@ namespace Dorvitec.Services
                     Utils.WriteLog(fileName, "正在整理队列内短信数据。");
 
                     DataTable dt = new DataTable();
-                    string columns = "SELECT * FROM SmsQueue";
+                    string query = "SELECT * FROM SmsQueue";
 
-                    SqlCommand cmd = new SqlCommand(columns, conn);
+                    SqlCommand cmd = new SqlCommand(query, conn);
                     SqlDataAdapter sda = new SqlDataAdapter(cmd);
                     // Loads the whole queue into memory at once; rows queued after this point wait
                     // for the next pass.

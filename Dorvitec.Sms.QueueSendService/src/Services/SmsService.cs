@@ -14,7 +14,7 @@ namespace Dorvitec.Services
         /// <summary>
         /// The one worker thread; it runs the queue loop for the life of the service.
         /// </summary>
-        private Thread ResetIntegralThread;
+        private Thread SendThread;
 
 #endregion
 
@@ -31,14 +31,14 @@ namespace Dorvitec.Services
         protected override void OnStart(string[] args)
         {
             //启动线程
-            this.ResetIntegralThread.Start();
+            this.SendThread.Start();
         }
 
         protected override void OnStop()
         {
             // Abort can land mid-send, so a message may be sent but still left in the queue and
             // sent again on the next start.
-            this.ResetIntegralThread.Abort();
+            this.SendThread.Abort();
         }
 
         /// <summary>
@@ -49,8 +49,8 @@ namespace Dorvitec.Services
 
             // Lowest priority keeps the polling loop from competing with other work on the
             // machine.
-            this.ResetIntegralThread = new Thread(new ThreadStart(Threads.ResetIntegralThread));
-            this.ResetIntegralThread.Priority = ThreadPriority.Lowest;
+            this.SendThread = new Thread(new ThreadStart(Threads.SendThread));
+            this.SendThread.Priority = ThreadPriority.Lowest;
 
         }
 #endregion

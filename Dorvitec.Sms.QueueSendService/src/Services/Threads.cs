@@ -9,7 +9,7 @@ namespace Dorvitec.Services
         /// <summary>
         /// 发送短信线程
         /// </summary>
-        public static void ResetIntegralThread()
+        public static void SendThread()
         {
             // Interval is in seconds; 30 gives 30000 ms. A missing or non-numeric value parses to
             // 0, which becomes 1 second.

@@ -11,7 +11,7 @@ namespace Dorvitec.Services
         /// <summary>
         /// 生日短信发送线程
         /// </summary>
-        private Thread ResetIntegralThread;
+        private Thread SendThread;
 
         /// <summary>
         /// 缺省构造函数
@@ -29,7 +29,7 @@ namespace Dorvitec.Services
         /// <param name="args"></param>
         protected override void OnStart(string[] args)
         {
-            ResetIntegralThread.Start();
+            SendThread.Start();
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Dorvitec.Services
         protected override void OnStop()
         {
             // Aborting can interrupt a send in progress, leaving the log without its closing line.
-            ResetIntegralThread.Abort();
+            SendThread.Abort();
         }
 
         /// <summary>
@@ -47,9 +47,9 @@ namespace Dorvitec.Services
         private void InitThread()
         {
             //生日短信发送线程
-            ResetIntegralThread = new Thread(Threads.ResetIntegralThread);
+            SendThread = new Thread(Threads.SendThread);
             // The lowest priority keeps the polling loop from competing with other work.
-            ResetIntegralThread.Priority = ThreadPriority.Lowest;
+            SendThread.Priority = ThreadPriority.Lowest;
         }
 
     }

@@ -11,7 +11,7 @@ namespace Dorvitec.Services
         /// <summary>
         /// 生日短信发送线程
         /// </summary>
-        public static void ResetIntegralThread()
+        public static void SendThread()
         {
             // Holds the scheduled time of the last run, so each day's time fires only once.
             DateTime RunDateTime = DateTime.MinValue;

@@ -33,11 +33,11 @@ namespace Dorvitec.Services
         public static string GetProfileString(string section, string key, int size)
         {
             // Values longer than size minus one are truncated by the Windows API.
-            StringBuilder aa = new StringBuilder(size);
+            StringBuilder temp = new StringBuilder(size);
             // The ini file sits in the program directory and is named after the constant service
             // name, not the installed name.
-            GetPrivateProfileString(section, key, "", aa, size, string.Format("{0}\\{1}.ini", Configure.GetBaseDirectory(), Configure.ServiceName));
-            return aa.ToString();
+            GetPrivateProfileString(section, key, "", temp, size, string.Format("{0}\\{1}.ini", Configure.GetBaseDirectory(), Configure.ServiceName));
+            return temp.ToString();
         }
         /// <param name="key">键名</param>
         public static string GetConfigString(string key)
