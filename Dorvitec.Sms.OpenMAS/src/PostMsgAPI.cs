@@ -130,10 +130,9 @@ namespace Dorvitec.Sms.OpenMAS
         /// <returns></returns>
         public string ReceiveMessage()
         {
-            string ret = "0";
             ThrowException("-1", "不支持信息接收");
 
-            return ret;
+            return "0";
         }
         #endregion
 
@@ -224,8 +223,7 @@ namespace Dorvitec.Sms.OpenMAS
         /// <returns></returns>
         public int GetCorpID()
         {
-            int ret = 0;
-            return ret;
+            return 0;
         }
         #endregion
 
@@ -390,9 +388,8 @@ namespace Dorvitec.Sms.OpenMAS
         {
             // Always throws; the parameters are not used.
             ThrowException("-1", "不支持得到余额方法,使用其它方法");
-            decimal balance = 0;
 
-            return balance;
+            return 0;
         }
 	}
 }

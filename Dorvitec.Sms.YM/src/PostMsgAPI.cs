@@ -397,8 +397,7 @@ namespace Dorvitec.Sms.YM
 			string Key=GetProfileString("DorvitecSms", "Key", MaxMessageLength);
             // The value from the service is cast straight to decimal. No error code is checked
             // here.
-            decimal Remain = (decimal)sms.getBalance(SoftwareSerialNo,Key);
-            return Remain;
+            return (decimal)sms.getBalance(SoftwareSerialNo,Key);
         }
 
 

@@ -90,16 +90,14 @@ namespace Dorvitec.TCommons
                 count++;
             }
 
-            string str = mstext;
             int n1 = mstext.Length;
             int n2 = CodeWord.Length;
-            string encoded = null;
             string temp = string.Empty;
             int k = 0;
 
             for (int i = 0; i < n1; i++)
             {
-                string ch = str.Substring(i, 1);
+                string ch = mstext.Substring(i, 1);
                 int index = s.IndexOf(ch, 0);
                 string s2 = CodeWord.Substring(k, 1);
 
@@ -107,8 +105,7 @@ namespace Dorvitec.TCommons
                 {
                     if (a[j].Substring(index, 1) == s2)
                     {
-                        encoded = a[j].Substring(0, 1);
-                        temp = temp + encoded;
+                        temp = temp + a[j].Substring(0, 1);
                         break;
                     }
                 }

@@ -173,15 +173,13 @@ namespace Dorvitec.TDataAccess
             // ProviderName carries the database type name here, optionally with the "Encode"
             // prefix, rather than an ADO.NET provider invariant name. If ProviderName is null, the
             // StartsWith call below throws.
-            string tmpDbTypeName=System.Configuration.ConfigurationManager.ConnectionStrings["Connection String"].ProviderName;
+            string dbTypeName=System.Configuration.ConfigurationManager.ConnectionStrings["Connection String"].ProviderName;
 
-            string dbTypeName= tmpDbTypeName;
-
-            if (tmpDbTypeName.StartsWith("Encode")) //检查链接是否加密 Encode+DbTypeName
+            if (dbTypeName.StartsWith("Encode")) //检查链接是否加密 Encode+DbTypeName
             {
-                dbTypeName = tmpDbTypeName.Substring(6);
-                // This decodes the already-assigned field, which line 163 filled in through the
-                // property, and then overwrites it with the decoded value.
+                dbTypeName = dbTypeName.Substring(6);
+                // This decodes the already-assigned field, which the first statement filled in
+                // through the property, and then overwrites it with the decoded value.
                 this.ConnectionString = TCommons.TSecurity.Decode(connectionString); 
             }
 

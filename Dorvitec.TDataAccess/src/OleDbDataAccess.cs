@@ -160,8 +160,7 @@ namespace Dorvitec.TDataAccess
 
         public static OleDbCommandBuilder NewCommandBuilder()
         {
-            OleDbCommandBuilder cmdBuilder = new OleDbCommandBuilder();
-            return cmdBuilder;
+            return new OleDbCommandBuilder();
         }
 
         /// <summary>
@@ -170,8 +169,7 @@ namespace Dorvitec.TDataAccess
         /// </summary>
         public static OleDbCommandBuilder NewCommandBuilder(OleDbDataAdapter da)
         {
-            OleDbCommandBuilder cmdBuilder = new OleDbCommandBuilder(da);
-            return cmdBuilder;
+            return new OleDbCommandBuilder(da);
         }
         #endregion
     }

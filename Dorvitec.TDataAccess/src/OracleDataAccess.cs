@@ -177,8 +177,7 @@ namespace Dorvitec.TDataAccess
 
         public static OracleCommandBuilder NewCommandBuilder()
         {
-            OracleCommandBuilder cmdBuilder = new OracleCommandBuilder();
-            return cmdBuilder;
+            return new OracleCommandBuilder();
         }
 
         /// <summary>
@@ -188,8 +187,7 @@ namespace Dorvitec.TDataAccess
         /// </summary>
         public static OracleCommandBuilder NewCommandBuilder(OracleDataAdapter da)
         {
-            OracleCommandBuilder cmdBuilder = new OracleCommandBuilder(da);
-            return cmdBuilder;
+            return new OracleCommandBuilder(da);
         }
         #endregion
     }

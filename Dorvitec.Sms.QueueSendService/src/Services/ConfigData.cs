@@ -54,8 +54,7 @@ namespace Dorvitec.Services
 
                 if (string.IsNullOrEmpty(str))
                 {
-                    // The fallback matches Configure.ServiceName.
-                    return "DorvitecSmsQueueSendService";
+                    return Configure.ServiceName;
                 }
                 return str;
             }
@@ -72,7 +71,7 @@ namespace Dorvitec.Services
 
                 if (string.IsNullOrEmpty(str))
                 {
-                    return "DorvitecSmsQueueSendService";
+                    return Configure.ServiceName;
                 }
 
                 return str;

@@ -49,7 +49,7 @@ namespace Dorvitec.Services
 
             // Lowest priority keeps the polling loop from competing with other work on the
             // machine.
-            this.SendThread = new Thread(new ThreadStart(Threads.SendThread));
+            this.SendThread = new Thread(Threads.SendThread);
             this.SendThread.Priority = ThreadPriority.Lowest;
 
         }
