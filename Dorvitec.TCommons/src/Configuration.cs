@@ -76,49 +76,49 @@ namespace Dorvitec.TCommons
         /// <returns></returns>
         public static string EncryptEx(string mstext, string CodeWord)
         {
-            string s = "8x3p5BeabcdfghijklmnoqrstuvwyzACDEFGHIJKLMNOPQRSTUVWXYZ1246790-.#/\\!@$<>&*()[]{};:,?=+~`^|%_";
+            string chars = "8x3p5BeabcdfghijklmnoqrstuvwyzACDEFGHIJKLMNOPQRSTUVWXYZ1246790-.#/\\!@$<>&*()[]{};:,?=+~`^|%_";
             int count = 1;
-            int n = s.Length;
-            string[] a = new string[93];
-            a[1] = s;
+            int length = chars.Length;
+            string[] rotations = new string[93];
+            rotations[1] = chars;
 
-            for (int i = 2; i <= n; i++)
+            for (int i = 2; i <= length; i++)
             {
-                string left = a[count].Substring(0, 1);
-                string right = a[count].Substring(1);
-                a[i] = right + left;
+                string left = rotations[count].Substring(0, 1);
+                string right = rotations[count].Substring(1);
+                rotations[i] = right + left;
                 count++;
             }
 
-            int n1 = mstext.Length;
-            int n2 = CodeWord.Length;
-            string temp = string.Empty;
-            int k = 0;
+            int textLength = mstext.Length;
+            int codeLength = CodeWord.Length;
+            string result = string.Empty;
+            int codeIndex = 0;
 
-            for (int i = 0; i < n1; i++)
+            for (int i = 0; i < textLength; i++)
             {
                 string ch = mstext.Substring(i, 1);
-                int index = s.IndexOf(ch, 0);
-                string s2 = CodeWord.Substring(k, 1);
+                int index = chars.IndexOf(ch, 0);
+                string codeChar = CodeWord.Substring(codeIndex, 1);
 
-                for (int j = 1; j <= n; j++)
+                for (int j = 1; j <= length; j++)
                 {
-                    if (a[j].Substring(index, 1) == s2)
+                    if (rotations[j].Substring(index, 1) == codeChar)
                     {
-                        temp = temp + a[j].Substring(0, 1);
+                        result = result + rotations[j].Substring(0, 1);
                         break;
                     }
                 }
 
-                k++;
+                codeIndex++;
 
-                if (k >= n2)
+                if (codeIndex >= codeLength)
                 {
-                    k = 0;
+                    codeIndex = 0;
                 }
             }
 
-            return temp;
+            return result;
         }
 
         public static string GetConnectionString()
